@@ -1,6 +1,5 @@
 using WelvaNia.Models;
 using WelvaNia.Models.RestResponse;
-using WelvaNia.ODataService;
 using WelvaNia.Views;
 using System.Threading.Tasks;
 

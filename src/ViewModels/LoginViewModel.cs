@@ -128,17 +128,17 @@ namespace WelvaNia.ViewModels
                             if ((rest.statusCode) == "OK")
                             {
                                 Analytics.TrackEvent("User Login", new Dictionary<string, string> { { "Login Time", DateTime.Now.ToString("MM/dd/yyyy HH:mm:ss") }, { "Logout Time", "" }, { "Exit Time", "" } });
+                                App.User_Model = rest.user_detail;
                                 App.Cat_List = await manager.GetCatalogueCategoryAsync(true);
                                 App.AttendanceList = await manager.GetAttendancesAsync(true);
-                                App.User_Model = rest.user_detail;
                                 await Task.Run(() => GetItemEBS_Data());
-                                Application.Current.MainPage = new MasterPage();
                                 SettingModel _settingModel = new SettingModel
                                 {
                                     CurrentUserModel = rest.user_detail
                                 };
                                 Settings.GeneralSettings = JsonConvert.SerializeObject(_settingModel);
                                 App.settingModel = _settingModel;
+                                Application.Current.MainPage = new MasterPage();
                             }
                             else if ((rest.statusCode) == "NotFound")
                             {

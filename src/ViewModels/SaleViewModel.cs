@@ -405,6 +405,7 @@ namespace WelvaNia.ViewModels
         public SaleViewModel()
         {
             SelectedDate = System.DateTime.Now;
+            SelectedEntryDate = SelectedDate;
             // For example, opened on the 10th, the earliest date is the 8th, with the same time of
             // day.
             SelectedMinDate = SelectedDate.AddDays(-2);
@@ -952,7 +953,7 @@ namespace WelvaNia.ViewModels
                     var noSaleData = new Mfr_No_Sale()
                     {
                         Promoter_Id = App.User_Model.Promoter_ID,
-                        No_Sale_Date = SelectedDate,
+                        No_Sale_Date = SelectedEntryDate,
                         DeviceId = App.DeviceDetail.Id,
                         LAST_UPD_BY = App.User_Model.V5ID,
                         V5ID = App.User_Model.V5ID

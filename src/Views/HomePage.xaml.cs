@@ -53,7 +53,7 @@ namespace WelvaNia.Views
                 }
                 else
                 {                    
-                    Navigation.PushAsync(new MyAttendancePage());
+                    Navigation.PushAsync(new MarkAttendancePage());
                     return;
                 }
                                  

@@ -4,7 +4,6 @@
 using System;
 using Xamarin.Forms;
 using WelvaNia.ViewModels;
-using WelvaNia.Core.Models;
 using Xamarin.Forms.Xaml;
 using Plugin.Media.Abstractions;
 using Plugin.Media;

@@ -74,7 +74,7 @@ namespace WelvaNia.Views
                         Pages.Add(id, new MasterNavigationPage(new HomePage()));
                         break;
                     case 1: //Attendance
-                        Pages.Add(id, new MasterNavigationPage(new MyAttendancePage()));
+                        Pages.Add(id, new MasterNavigationPage(new MarkAttendancePage()));
                         break;
                     case 2: //Sales
                         Pages.Add(id, new MasterNavigationPage(new SalePage()));
@@ -121,14 +121,12 @@ namespace WelvaNia.Views
             if (newPage == null)
                 return;
 
-            if (Detail != null && Device.RuntimePlatform == Device.WinPhone)
+            if (Detail != null && Device.RuntimePlatform == "WinPhone")
             {
                 await this.Detail.Navigation.PopToRootAsync();
             }
-            // This keeps a reference to the page being left, not the one being shown.
-            App.temp_masterPage = Detail as MasterNavigationPage;
-
             Detail = newPage;
+            App.temp_masterPage = Detail as MasterNavigationPage;
         }
 
         protected override bool OnBackButtonPressed()
@@ -162,6 +160,7 @@ namespace WelvaNia.Views
                 else
                 {
                     Detail = Pages[0];
+                    App.temp_masterPage = Detail as MasterNavigationPage;
                     return true;
                 }
             }

@@ -1,13 +1,12 @@
 using Acr.UserDialogs;
-using WelvaNia.Interfaces;
 using WelvaNia.Models;
 using WelvaNia.Services;
+using WelvaNia.ViewModels;
 using Microsoft.WindowsAzure.MobileServices;
 using Newtonsoft.Json;
 using Plugin.Geolocator;
 using Plugin.Media;
 using Plugin.Media.Abstractions;
-using Plugin.Permissions;
 using Plugin.Settings;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -17,9 +16,20 @@ namespace WelvaNia.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SaleEnterPage : ContentPage
     {
+        SaleViewModel m_viewModel => BindingContext as SaleViewModel;
+
         public SaleEnterPage()
         {
             InitializeComponent();
+            ProductListView.ItemTemplate = CreateProductItemTemplate();
+        }
+
+        /// <summary>Looks up a code typed by hand, as a scan does.</summary>
+        private async void BtnGetDetail_Clicked(object sender, System.EventArgs e)
+        {
+            UserDialogs.Instance.ShowLoading();
+            await m_viewModel.GetDataFromQR(m_viewModel.QRCodeNumber);
+            UserDialogs.Instance.HideLoading();
         }
 
         /// <summary>
@@ -67,6 +77,34 @@ namespace WelvaNia.Views
                 valueLabel.SetBinding(Label.TextProperty, "Value");
                 Grid.SetColumn(valueLabel, 3);
                 grid.Children.Add(valueLabel);
+
+                return new ViewCell { View = grid };
+            });
+        }
+
+        private DataTemplate CreateItemTemplate()
+        {
+            // The factory runs once per realised cell, so each row gets its own label and grid.
+            return new DataTemplate(() =>
+            {
+                var label = new Label
+                {
+                    FontSize = 14,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                // Binding "." binds to the item itself, so the list source is assumed to hold
+                // values whose ToString gives the display text, such as plain strings.
+                label.SetBinding(Label.TextProperty, new Binding("."));
+
+                var grid = new Grid
+                {
+                    Padding = new Thickness(10),
+                    ColumnSpacing = 10,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    VerticalOptions = LayoutOptions.Center
+                };
+                grid.Children.Add(label);
 
                 return new ViewCell { View = grid };
             });

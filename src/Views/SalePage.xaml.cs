@@ -1,10 +1,7 @@
 using System;
 
-using Plugin.Permissions;
-using Plugin.Permissions.Abstractions;
 using Acr.UserDialogs;
 using WelvaNia.Services;
-using WelvaNia.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace WelvaNia.Custom
+{
+    public class CustomButton : Button
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace WelvaNia.Models
+{
+    public class RootObjectMfrConsumerDetail
+    {
+        public string statusCode { get; set; }
+        public string responseMessage { get; set; }
+        public MfrConsumerDetail user_detail { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace WelvaNia.Models
+{
+    public class RootObjectMfrPromoterMaster
+    {
+        public string statusCode { get; set; }
+        public string responseMessage { get; set; }
+        public MfrPromoterMaster user_detail { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace WelvaNia.Models
+{
+    public class SettingModel
+    {
+        public MfrPromoterMaster CurrentUserModel { get; set; }
+    }
+}

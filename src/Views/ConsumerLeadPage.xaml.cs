@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace WelvaNia.Views
+{
+    public partial class ConsumerLeadPage : ContentPage
+    {
+        public ConsumerLeadPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
