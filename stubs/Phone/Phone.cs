@@ -20,7 +20,8 @@ namespace WelvaNia.Phone
   back                      ok | yes | no        show                    quit
   net on|off   gps on|off|<lat>,<lon>   camera on|off   scan <code>|none";
 
-        static readonly MainLoop loop = new MainLoop();
+        /// <summary>Each start of the app has its own main loop; work left from an earlier one is dropped.</summary>
+        readonly MainLoop loop = new MainLoop();
         static bool platformReady;
         readonly List<string> notes = new List<string>();
         readonly List<object> elements = new List<object>();
@@ -34,20 +35,20 @@ namespace WelvaNia.Phone
         {
             Directory.CreateDirectory(dataFolder);
             Directory.SetCurrentDirectory(dataFolder);
+            current = this;
             loop.Thread = Thread.CurrentThread;
             loop.OnCrash = e => Note("the app crashed: " + e.Message);
             SynchronizationContext.SetSynchronizationContext(loop);
             if (!platformReady)
             {
-                Device.PlatformServices = new PlatformServices(loop, text => Note(text));
+                Device.PlatformServices = new PlatformServices(() => current.loop, text => current.Note(text));
                 Device.Info = new PhoneScreen();
                 Device.SetIdiom(TargetIdiom.Phone);
                 DependencyService.Register<ISystemResourcesProvider, SystemResources>();
-                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, alert) =>
-                    Dialogs.Show(alert.Title, alert.Message, alert.Accept ?? alert.Cancel, alert.Accept == null ? null : alert.Cancel, yes => alert.SetResult(yes)));
+                MessagingCenter.Subscribe<Page, AlertArguments>(typeof(Phone), Page.AlertSignalName, (page, alert) =>
+                    current.Dialogs.Show(alert.Title, alert.Message, alert.Accept ?? alert.Cancel, alert.Accept == null ? null : alert.Cancel, yes => alert.SetResult(yes)));
                 platformReady = true;
             }
-            current = this;
             UserDialogs.Instance = new UserDialogs();
             DependencyService.RegisterSingleton<Custom.ICloseApplication>(new CloseApplication(() => current.Close()));
             DependencyService.RegisterSingleton<Custom.ISettingsService>(new SettingsService(text => current.Note(text)));
@@ -134,6 +135,7 @@ namespace WelvaNia.Phone
         {
             var (verb, rest) = Split(command);
             var (target, argument) = Split(rest);
+            argument = argument.Length > 1 && argument.StartsWith('"') && argument.EndsWith('"') ? argument[1..^1] : argument;
             switch (verb)
             {
                 case "": case "show": return;

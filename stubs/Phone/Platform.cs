@@ -53,14 +53,16 @@ namespace WelvaNia.Phone
 
     class PlatformServices : IPlatformServices
     {
-        readonly MainLoop loop;
+        readonly Func<MainLoop> current;
         readonly Action<string> note;
 
-        public PlatformServices(MainLoop loop, Action<string> note)
+        public PlatformServices(Func<MainLoop> current, Action<string> note)
         {
-            this.loop = loop;
+            this.current = current;
             this.note = note;
         }
+
+        MainLoop loop => current();
 
         public bool IsInvokeRequired => Thread.CurrentThread != loop.Thread;
         public OSAppTheme RequestedTheme => OSAppTheme.Light;
@@ -87,6 +89,7 @@ namespace WelvaNia.Phone
         public void StartTimer(TimeSpan interval, Func<bool> callback)
         {
             Timer timer = null;
+            var loop = this.loop;
             timer = new Timer(_ => loop.Post(__ => { if (!callback()) timer.Dispose(); }, null), null, interval, interval);
         }
 

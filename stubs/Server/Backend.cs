@@ -14,8 +14,9 @@ namespace WelvaNia.Server
             builder.WebHost.UseUrls(url);
             builder.Logging.ClearProviders();
             builder.Services.Configure<JsonOptions>(o => o.SerializerOptions.PropertyNamingPolicy = null);
-            var app = builder.Build();
             var data = new Store(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "seed.json")));
+            builder.Services.AddSingleton(data);
+            var app = builder.Build();
             Map(app, data);
             return app;
         }

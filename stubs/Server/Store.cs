@@ -10,7 +10,6 @@ namespace WelvaNia.Server
     public class Store
     {
         readonly Dictionary<string, List<JsonObject>> tables = new Dictionary<string, List<JsonObject>>();
-        readonly Dictionary<string, string> otps = new Dictionary<string, string>();
         DateTimeOffset last;
 
         public Store(string seed)
@@ -100,10 +99,17 @@ namespace WelvaNia.Server
             return Seed["promoters"].AsArray().Select(p => p.AsObject()).FirstOrDefault(p => (string)p["Promoter_ID"] == id);
         }
 
+        /// <summary>The text messages "sent" to promoters' phones, newest last; printed too.</summary>
+        public List<string> Messages { get; } = new List<string>();
+
         public string NewOtp(string id)
         {
-            if (Promoter(id) == null) return null;
-            lock (this) return otps[id] = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
+            var promoter = Promoter(id);
+            if (promoter == null) return null;
+            var otp = RandomNumberGenerator.GetInt32(100000, 1000000).ToString();
+            lock (this) Messages.Add("SMS to " + promoter["Promoter_Mobile"] + ": your OTP is " + otp);
+            Console.WriteLine(Messages[^1]);
+            return otp;
         }
 
         public bool SetPassword(string id, string password)
