@@ -1,5 +1,3 @@
-using System;
-
 namespace WelvaNia.Models
 {
     public class SettingModel

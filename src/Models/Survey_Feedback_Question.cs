@@ -1,5 +1,3 @@
-using System;
-
 namespace WelvaNia.Models
 {
     public class Survey_Feedback_Question

@@ -31,6 +31,9 @@ namespace WelvaNia.Tests
         public void FeedbackIsSavedAndSyncedWithTypeAndRemarks()
         {
             var phone = Host.LoggedIn("P002", "pass456");
+            phone.Do("menu");
+            phone.Do("tap Profile");
+            phone.Do("back");
             phone.Do("tap Feedback");
             Assert.Contains("!! Please Select Type!", phone.Do("tap Submit"));
             phone.Do("ok");

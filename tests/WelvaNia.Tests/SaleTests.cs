@@ -42,6 +42,7 @@ namespace WelvaNia.Tests
 
             var consumer = Assert.Single(Host.Rows("MfrConsumerDetail", "(MobileNo eq '9000000101')"));
             var purchase = Assert.Single(Host.Rows("MfrConsumerPurchase", "(ConsumerId eq '" + consumer["id"] + "')"));
+            Assert.StartsWith(DateTime.Today.ToString("yyyy-MM-dd"), (string)purchase["Purchase_Date"]);
             var details = Host.Rows("MfrConsumerPurchaseDetail", "(ConsumerPurchaseId eq '" + purchase["id"] + "')");
             Assert.Equal(new[] { "QR1001", "QR1003" }, details.Select(d => (string)d["MASTER_QR_ID"]).OrderBy(c => c));
 
