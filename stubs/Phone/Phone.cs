@@ -115,7 +115,7 @@ namespace WelvaNia.Phone
             switch (page)
             {
                 case MasterDetailPage md:
-                    if (md.IsPresented) { md.Master.IsPlatformEnabled = true; Visible(md.Detail, chain); chain.Add(md.Master); }
+                    if (md.IsPresented) { Visible(md.Detail, chain); chain.Add(md.Master); }
                     else Visible(md.Detail, chain);
                     break;
                 case NavigationPage nav: Visible(nav.CurrentPage, chain); break;

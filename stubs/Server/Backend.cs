@@ -1,5 +1,4 @@
 // Part of the backend stand-in (see Program.cs): the routes.
-using System.Text.Json;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Http.Json;
 
