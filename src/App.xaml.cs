@@ -20,7 +20,9 @@ namespace WelvaNia
 {
     public partial class App : Application
     {
-        /// <summary>The backend; the platform may point it elsewhere before the first sync.</summary>
+        /// <summary>
+        /// The backend; the platform may point it elsewhere before the first sync.
+        /// </summary>
         public static string AzureMobileAppUrl = "http://127.0.0.1:5080/";
         public static string CRMBaseUrl = "http://127.0.0.1:5080/crm";
 
@@ -33,7 +35,9 @@ namespace WelvaNia
         public static ObservableCollection<MfrPromoterAttendance> AttendanceList;
         public static List<Mfr_Item_Rate> ItemRateList = new List<Mfr_Item_Rate>();
         public static int ReviewQstn_Count;
-        /// <summary>The last position that GetLocation found.</summary>
+        /// <summary>
+        /// The last position that GetLocation found.
+        /// </summary>
         public static Position Location;
 
         public static LocalDbManager manager => LocalDbManager.DefaultManager;
@@ -56,7 +60,9 @@ namespace WelvaNia
             }
         }
 
-        /// <summary>Null when location is off and no position was found before.</summary>
+        /// <summary>
+        /// Null when location is off and no position was found before.
+        /// </summary>
         public static async Task<Position> GetLocation()
         {
             try

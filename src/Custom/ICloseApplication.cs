@@ -1,6 +1,8 @@
 namespace WelvaNia.Custom
 {
-    /// <summary>Implemented by the platform.</summary>
+    /// <summary>
+    /// Implemented by the platform.
+    /// </summary>
     public interface ICloseApplication
     {
         void CloseApp();

@@ -2,13 +2,19 @@ using System.Threading.Tasks;
 
 namespace WelvaNia.Custom
 {
-    /// <summary>Implemented by the platform.</summary>
+    /// <summary>
+    /// Implemented by the platform.
+    /// </summary>
     public interface ISettingsService
     {
-        /// <summary>Opens the phone's location settings.</summary>
+        /// <summary>
+        /// Opens the phone's location settings.
+        /// </summary>
         void OpenSettings();
 
-        /// <summary>False when the phone's date and time are not set automatically.</summary>
+        /// <summary>
+        /// False when the phone's date and time are not set automatically.
+        /// </summary>
         Task<bool> OpenDateTimeSetting();
     }
 }

@@ -4,7 +4,9 @@ using Xamarin.Forms;
 
 namespace WelvaNia.Custom
 {
-    /// <summary>A chosen answer (non-null SelectedImage) shows the check image; others none.</summary>
+    /// <summary>
+    /// A chosen answer (non-null SelectedImage) shows the check image; others none.
+    /// </summary>
     public class StringToImageConverter : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)

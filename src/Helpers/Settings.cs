@@ -9,7 +9,9 @@ namespace WelvaNia.Helpers
 
         static ISettings AppSettings => CrossSettings.Current;
 
-        /// <summary>The logged-in promoter as a serialized SettingModel; empty when logged out.</summary>
+        /// <summary>
+        /// The logged-in promoter as a serialized SettingModel; empty when logged out.
+        /// </summary>
         public static string GeneralSettings
         {
             get { return AppSettings.GetValueOrDefault(GeneralSettingsKey, string.Empty); }

@@ -1,6 +1,8 @@
 namespace WelvaNia.Models
 {
-    /// <summary>The values are MasterPage.NavigateAsync's page ids.</summary>
+    /// <summary>
+    /// The values are MasterPage.NavigateAsync's page ids.
+    /// </summary>
     public enum MenuType
     {
         Home,

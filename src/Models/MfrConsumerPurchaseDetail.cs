@@ -19,7 +19,9 @@ namespace WelvaNia.Models
         public string V5ID { get; set; }
         public string Promoter_Id { get; set; }
 
-        /// <summary>Shown in the list of items being sold; not stored.</summary>
+        /// <summary>
+        /// Shown in the list of items being sold; not stored.
+        /// </summary>
         [JsonIgnore]
         public string Full_ITM_NM => ITM_NM + " (" + ITM_CD + ")";
 

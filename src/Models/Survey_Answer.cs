@@ -5,7 +5,9 @@ namespace WelvaNia.Models
         public string Q_id { get; set; }
         public string Answer { get; set; }
         public bool IsSelected { get; set; }
-        /// <summary>Non-null while this answer is the chosen one.</summary>
+        /// <summary>
+        /// Non-null while this answer is the chosen one.
+        /// </summary>
         public string SelectedImage { get; set; }
     }
 }

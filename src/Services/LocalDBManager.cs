@@ -97,14 +97,14 @@ namespace WelvaNia.Services
         /// </summary>
         public async Task PurgeDataAsync()
         {
-            await this.attendanceTable.PurgeAsync("AllMfrPromoterAttendance", this.attendanceTable.CreateQuery(), true, System.Threading.CancellationToken.None);
-            await this.consumerDetailTable.PurgeAsync("AllMfrConsumerDetail", this.consumerDetailTable.CreateQuery(), true, System.Threading.CancellationToken.None);
-            await this.consumerPurchaseTable.PurgeAsync("AllMfrConsumerPurchase", this.consumerPurchaseTable.CreateQuery(), true, System.Threading.CancellationToken.None);
-            await this.consumerPurchaseDetailTable.PurgeAsync("AllMfrConsumerPurchaseDetail", this.consumerPurchaseDetailTable.CreateQuery(), true, System.Threading.CancellationToken.None);
-            await this.consumerLeadTable.PurgeAsync("AllMfrConsumerLead", this.consumerLeadTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.attendanceTable.PurgeAsync("AllMfrPromoterAttendance" + App.User_Model.Promoter_ID, this.attendanceTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.consumerDetailTable.PurgeAsync("AllMfrConsumerDetail" + App.User_Model.Promoter_ID, this.consumerDetailTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.consumerPurchaseTable.PurgeAsync("AllMfrConsumerPurchase" + App.User_Model.Promoter_ID, this.consumerPurchaseTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.consumerPurchaseDetailTable.PurgeAsync("AllMfrConsumerPurchaseDetail" + App.User_Model.Promoter_ID, this.consumerPurchaseDetailTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.consumerLeadTable.PurgeAsync("AllMfrConsumerLead" + App.User_Model.Promoter_ID, this.consumerLeadTable.CreateQuery(), true, System.Threading.CancellationToken.None);
             await this.item_ebsTable.PurgeAsync("AllItem_EBS", this.item_ebsTable.CreateQuery(), true, System.Threading.CancellationToken.None);
-            await this.noSaleTable.PurgeAsync("AllMfr_No_Sale", this.noSaleTable.CreateQuery(), true, System.Threading.CancellationToken.None);
-            await this.feedbackTable.PurgeAsync("AllFeedback", this.feedbackTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.noSaleTable.PurgeAsync("AllMfr_No_Sale" + App.User_Model.Promoter_ID, this.noSaleTable.CreateQuery(), true, System.Threading.CancellationToken.None);
+            await this.feedbackTable.PurgeAsync("AllFeedback" + App.User_Model.Promoter_ID, this.feedbackTable.CreateQuery(), true, System.Threading.CancellationToken.None);
             await this.appDetailTable.PurgeAsync("AllAppDetail", this.appDetailTable.CreateQuery(), true, System.Threading.CancellationToken.None);
             await this.catalogue_CategoryTable.PurgeAsync("AllCatalogue_Category", this.catalogue_CategoryTable.CreateQuery(), true, System.Threading.CancellationToken.None);
             // The client is disposed and a fresh one is built, so every sync table field is

@@ -9,12 +9,16 @@ using WelvaNia.Models.RestResponse;
 
 namespace WelvaNia
 {
-    /// <summary>The backend's custom api calls; null stands for a network failure.</summary>
+    /// <summary>
+    /// The backend's custom api calls; null stands for a network failure.
+    /// </summary>
     public static class WebService
     {
         static readonly HttpClient client = new HttpClient();
 
-        /// <summary>Posts obj as JSON to a path under App.AzureMobileAppUrl.</summary>
+        /// <summary>
+        /// Posts obj as JSON to a path under App.AzureMobileAppUrl.
+        /// </summary>
         public static Task<Rest_Response> PostData(object obj, string path)
         {
             var content = new StringContent(JsonConvert.SerializeObject(obj), Encoding.UTF8, "application/json");
@@ -26,7 +30,9 @@ namespace WelvaNia
             return SendAsync(() => client.GetAsync(App.AzureMobileAppUrl + path));
         }
 
-        /// <summary>The JSON list at an absolute address, or null when it can't be had.</summary>
+        /// <summary>
+        /// The JSON list at an absolute address, or null when it can't be had.
+        /// </summary>
         public static async Task<List<T>> GetJsonData<T>(string url)
         {
             var response = await SendAsync(() => client.GetAsync(url));

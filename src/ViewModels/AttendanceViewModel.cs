@@ -7,7 +7,9 @@ using Xamarin.Forms;
 
 namespace WelvaNia.ViewModels
 {
-    /// <summary>Marks the logged-in promoter's attendance for today, once a day.</summary>
+    /// <summary>
+    /// Marks the logged-in promoter's attendance for today, once a day.
+    /// </summary>
     public class AttendanceViewModel : BaseViewModel
     {
         DateTime selectedDate = DateTime.Today;
@@ -38,7 +40,9 @@ namespace WelvaNia.ViewModels
             set { SetProperty(ref isEnableBtnImage, value); }
         }
 
-        /// <summary>Stays off once the attendance of the date is marked.</summary>
+        /// <summary>
+        /// Stays off once the attendance of the date is marked.
+        /// </summary>
         bool isEnableBtnSubmit;
         public bool IsEnableBtnSubmit
         {
@@ -53,13 +57,17 @@ namespace WelvaNia.ViewModels
             set { SetProperty(ref resizedImage_Path, value); }
         }
 
-        /// <summary>The photo taken with Attach Image, sent with the attendance.</summary>
+        /// <summary>
+        /// The photo taken with Attach Image, sent with the attendance.
+        /// </summary>
         public byte[] ResizedImage_byte { get; set; }
 
         public bool IsMarked { get; private set; }
 
-        /// <summary>Loads this promoter's attendance, synced when online, and tells whether the
-        /// date's attendance is marked already.</summary>
+        /// <summary>
+        /// Loads this promoter's attendance, synced when online, and tells whether the
+        /// date's attendance is marked already.
+        /// </summary>
         public async Task Init()
         {
             App.AttendanceList = await manager.GetAttendancesAsync(App.IsConnected);
@@ -76,7 +84,9 @@ namespace WelvaNia.ViewModels
             }
         }
 
-        /// <summary>Throws when the attendance is not saved; the page shows the error.</summary>
+        /// <summary>
+        /// Throws when the attendance is not saved; the page shows the error.
+        /// </summary>
         public async Task ExecuteSubmitCommand()
         {
             var position = await App.GetLocation();
@@ -97,6 +107,7 @@ namespace WelvaNia.ViewModels
                 throw new InvalidOperationException("Attendance not saved.");
             if (App.IsConnected)
                 await manager.SyncAsync();
+            await Init();
             await UserDialogs.Instance.AlertAsync("Attendance marked successfully");
             await App.temp_masterPage.Navigation.PopToRootAsync();
         }

@@ -47,14 +47,18 @@ namespace WelvaNia.ViewModels
             set { SetProperty(ref appVersion, value); }
         }
 
-        /// <summary>Syncs the item master with the backend when the phone is online.</summary>
+        /// <summary>
+        /// Syncs the item master with the backend when the phone is online.
+        /// </summary>
         public async Task GetItemEBS_Data()
         {
             if (App.IsConnected)
                 await manager.SyncItemEBSAsync();
         }
 
-        /// <summary>Loads the item rates that the sale entry shows as MOP price.</summary>
+        /// <summary>
+        /// Loads the item rates that the sale entry shows as MOP price.
+        /// </summary>
         public async Task GetItemRate()
         {
             var rates = await WebService.GetJsonData<Mfr_Item_Rate>(App.AzureMobileAppUrl + "api/GetItemRate?ZUMO-API-VERSION=2.0.0");

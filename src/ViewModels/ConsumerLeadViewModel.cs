@@ -222,8 +222,8 @@ namespace WelvaNia.ViewModels
                         bool isSave = await manager.SaveConsumerDetailAsync(detail);
                         if (isSave)
                         {
-                            // The list is reloaded only to find the id given to the record just
-                            // saved.
+                            // The list is reloaded, synced when online; the save gave the record
+                            // its id.
                             ConsumerList = await manager.GetConsumerAsync(App.IsConnected);
                         }
                         else
@@ -236,11 +236,7 @@ namespace WelvaNia.ViewModels
                             UserDialogs.Instance.Alert("Consumer Data not Saved, Please Try Again!");
                             return;
                         }
-                        // The newest entry by CreatedAt is taken as the consumer just saved. On an
-                        // empty list this is null, and the next line throws into the catch below
-                        // with the generic alert.
-                        MfrConsumerDetail consumer = ConsumerList.OrderBy(x => x.CreatedAt).ToList().LastOrDefault();
-                        ConsumerId = consumer.ConsumerId;
+                        ConsumerId = detail.ConsumerId;
                     }
 
                     // The lead repeats the consumer's details next to Consumer_Id. When IsData is

@@ -446,17 +446,16 @@ namespace WelvaNia.ViewModels
                 // reach the "already added" message.
                 if (await CheckQRValidation())
                 {
-                    // The model is null when no lookup has succeeded yet. Nothing is added in that
-                    // case, and the entered code and rate are kept.
+                    // The model is null when no lookup has succeeded since the last Add. Nothing is
+                    // added in that case, and the entered code and rate are kept.
                     if (MfrConsumerPurchaseDetailModel != null)
                     {
                         MfrConsumerPurchaseDetailModel.Rate = ItemRate;
-                        // The same model instance is added. A later lookup creates a new one, so
-                        // items already added are not overwritten.
                         PurchaseItemDetailList.Add(MfrConsumerPurchaseDetailModel);
                         QRCodeNumber = string.Empty;
                         ItemRate = 0;
                         MopPrice = 0;
+                        MfrConsumerPurchaseDetailModel = null;
                     }
                 }
                 else
@@ -464,6 +463,7 @@ namespace WelvaNia.ViewModels
                     QRCodeNumber = string.Empty;
                     ItemRate = 0;
                     MopPrice = 0;
+                    MfrConsumerPurchaseDetailModel = null;
                     await UserDialogs.Instance.AlertAsync("This Product is already added!");
                 }
                 UserDialogs.Instance.HideLoading();

@@ -5,7 +5,9 @@ namespace WelvaNia.ViewModels
 {
     public class SurveyQAViewModel : BaseViewModel
     {
-        /// <summary>The survey chosen on SurveyPage, left here before SurveyQAPage is made.</summary>
+        /// <summary>
+        /// The survey chosen on SurveyPage, left here before SurveyQAPage is made.
+        /// </summary>
         public static Survey_Hdr Survey;
 
         public SurveyQAViewModel()

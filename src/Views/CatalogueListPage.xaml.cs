@@ -10,7 +10,9 @@ namespace WelvaNia.Views
             CatalogueListView.ItemsSource = App.Cat_List;
         }
 
-        /// <summary>The categories are synced afresh each time the page opens.</summary>
+        /// <summary>
+        /// The categories are synced afresh each time the page opens.
+        /// </summary>
         protected override async void OnAppearing()
         {
             base.OnAppearing();

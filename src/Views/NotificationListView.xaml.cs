@@ -19,7 +19,9 @@ namespace WelvaNia.Views
             m_viewModel.GetData();
         }
 
-        /// <summary>Shows the chosen notification above the list.</summary>
+        /// <summary>
+        /// Shows the chosen notification above the list.
+        /// </summary>
         void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
         {
             if (args.SelectedItem is Notification_Msg message)

@@ -24,7 +24,9 @@ namespace WelvaNia.Views
             ProductListView.ItemTemplate = CreateProductItemTemplate();
         }
 
-        /// <summary>Looks up a code typed by hand, as a scan does.</summary>
+        /// <summary>
+        /// Looks up a code typed by hand, as a scan does.
+        /// </summary>
         private async void BtnGetDetail_Clicked(object sender, System.EventArgs e)
         {
             UserDialogs.Instance.ShowLoading();

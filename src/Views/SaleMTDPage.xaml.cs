@@ -13,7 +13,9 @@ namespace WelvaNia.Views
             InitializeComponent();
         }
 
-        /// <summary>The month to date: from the first of this month to today.</summary>
+        /// <summary>
+        /// The month to date: from the first of this month to today.
+        /// </summary>
         protected override async void OnAppearing()
         {
             base.OnAppearing();

@@ -12,7 +12,9 @@ namespace WelvaNia.Views
             InitializeComponent();
         }
 
-        /// <summary>Lists the surveys that the backend serves.</summary>
+        /// <summary>
+        /// Lists the surveys that the backend serves.
+        /// </summary>
         protected override async void OnAppearing()
         {
             base.OnAppearing();
@@ -24,8 +26,10 @@ namespace WelvaNia.Views
             SurveyListView.ItemsSource = surveys;
         }
 
-        /// <summary>SurveyQAPage's view model is built from its XAML, so the chosen survey is
-        /// left where that view model finds it before the page is made.</summary>
+        /// <summary>
+        /// SurveyQAPage's view model is built from its XAML, so the chosen survey is
+        /// left where that view model finds it before the page is made.
+        /// </summary>
         void OnItemSelected(object sender, SelectedItemChangedEventArgs args)
         {
             if (args.SelectedItem is Survey_Hdr survey)

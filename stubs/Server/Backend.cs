@@ -51,11 +51,6 @@ namespace WelvaNia.Server
                 var (status, row) = data.Update(table, id, await Body(request), request.Headers.IfMatch.ToString().Trim('"'));
                 return Results.Json(row, statusCode: status);
             });
-            app.MapDelete("/tables/{table}/{id}", (string table, string id) =>
-            {
-                var (status, row) = data.Delete(table, id);
-                return Results.Json(row, statusCode: status);
-            });
 
             app.MapPost("/api/User/UserLogin", async (HttpRequest request) =>
             {

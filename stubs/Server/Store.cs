@@ -81,19 +81,6 @@ namespace WelvaNia.Server
             }
         }
 
-        /// <summary>Soft delete: the row stays, marked deleted, so that pulls remove it on phones.</summary>
-        public (int, JsonNode) Delete(string table, string id)
-        {
-            lock (this)
-            {
-                var stored = Table(table).FirstOrDefault(r => (string)r["id"] == id && (bool?)r["deleted"] != true);
-                if (stored == null) return (404, new JsonObject { ["error"] = "Not found" });
-                stored["deleted"] = true;
-                Stamp(stored, false);
-                return (200, stored.DeepClone());
-            }
-        }
-
         public JsonObject Promoter(string id)
         {
             return Seed["promoters"].AsArray().Select(p => p.AsObject()).FirstOrDefault(p => (string)p["Promoter_ID"] == id);
@@ -133,32 +120,20 @@ namespace WelvaNia.Server
         }
     }
 
-    /// <summary>The OData $filter that the sync client sends: fields, literals, comparisons,
-    /// and, or, not and parentheses.</summary>
+    /// <summary>The OData $filter that the sync client sends: fields, text and date literals,
+    /// eq and ge, and, and parentheses.</summary>
     static class Filter
     {
-        static readonly Regex Token = new Regex(@"\s*(datetimeoffset'[^']*'|'(?:[^']|'')*'|\(|\)|-?\d+(?:\.\d+)?\b|[A-Za-z_][\w.]*)");
+        static readonly Regex Token = new Regex(@"\s*(datetimeoffset'[^']*'|'(?:[^']|'')*'|\(|\)|[A-Za-z_][\w.]*)");
 
         public static Func<JsonObject, bool> Parse(string filter)
         {
             if (string.IsNullOrWhiteSpace(filter)) return _ => true;
             var tokens = Token.Matches(filter).Select(m => m.Groups[1].Value).ToList();
             int at = 0;
-            var expression = Or(tokens, ref at);
+            var expression = And(tokens, ref at);
             if (at != tokens.Count) throw new BadHttpRequestException("Bad $filter: " + filter);
             return row => expression(row) is true;
-        }
-
-        static Func<JsonObject, object> Or(List<string> t, ref int at)
-        {
-            var left = And(t, ref at);
-            while (at < t.Count && t[at] == "or")
-            {
-                at++;
-                var l = left; var r = And(t, ref at);
-                left = row => l(row) is true || r(row) is true;
-            }
-            return left;
         }
 
         static Func<JsonObject, object> And(List<string> t, ref int at)
@@ -175,23 +150,14 @@ namespace WelvaNia.Server
 
         static Func<JsonObject, object> Comparison(List<string> t, ref int at)
         {
-            if (t[at] == "not")
-            {
-                at++;
-                var operand = Comparison(t, ref at);
-                return row => !(operand(row) is true);
-            }
             var left = Primary(t, ref at);
-            if (at >= t.Count || !new[] { "eq", "ne", "gt", "ge", "lt", "le" }.Contains(t[at])) return left;
+            if (at >= t.Count || (t[at] != "eq" && t[at] != "ge")) return left;
             var op = t[at++];
             var right = Primary(t, ref at);
             return row =>
             {
                 var c = Compare(left(row), right(row));
-                return op switch
-                {
-                    "eq" => c == 0, "ne" => c != 0, "gt" => c > 0, "ge" => c >= 0, "lt" => c < 0, _ => c <= 0,
-                };
+                return op == "eq" ? c == 0 : c >= 0;
             };
         }
 
@@ -200,7 +166,7 @@ namespace WelvaNia.Server
             var token = t[at++];
             if (token == "(")
             {
-                var inner = Or(t, ref at);
+                var inner = And(t, ref at);
                 if (at >= t.Count || t[at++] != ")") throw new BadHttpRequestException("Missing ) in $filter");
                 return inner;
             }
@@ -214,18 +180,7 @@ namespace WelvaNia.Server
                 var text = token[1..^1].Replace("''", "'");
                 return _ => text;
             }
-            if (double.TryParse(token, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)) return _ => number;
-            if (token == "true" || token == "false") return _ => token == "true";
-            if (token == "null") return _ => null;
-            return row => Value(row[token]);
-        }
-
-        static object Value(JsonNode node)
-        {
-            if (node is not JsonValue value) return null;
-            if (value.TryGetValue<bool>(out var flag)) return flag;
-            if (value.TryGetValue<double>(out var number)) return number;
-            return value.ToString();
+            return row => (row[token] as JsonValue)?.ToString();
         }
 
         static DateTimeOffset? Date(object value)
@@ -234,13 +189,12 @@ namespace WelvaNia.Server
             return DateTimeOffset.TryParse(value.ToString(), CultureInfo.InvariantCulture, DateTimeStyles.None, out var parsed) ? parsed : null;
         }
 
-        /// <summary>Null only equals null; a date is compared with a field's date text.</summary>
+        /// <summary>A missing field matches nothing; a date is compared with a field's date text.</summary>
         static int? Compare(object a, object b)
         {
-            if (a == null || b == null) return a == null && b == null ? 0 : null;
+            if (a == null || b == null) return null;
             if (a is DateTimeOffset || b is DateTimeOffset)
                 return Date(a) is DateTimeOffset x && Date(b) is DateTimeOffset y ? x.CompareTo(y) : null;
-            if (a is double p && b is double q) return p.CompareTo(q);
             return string.CompareOrdinal(a.ToString(), b.ToString());
         }
     }

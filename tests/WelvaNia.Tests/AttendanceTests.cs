@@ -9,22 +9,21 @@ namespace WelvaNia.Tests
         {
             var phone = Host.LoggedIn("P002", "pass456");
             phone.Do("gps 18.52,73.85");
+            phone.Do("menu");
             Assert.Contains("Please mark your attendance", phone.Do("tap \"My Attendance\""));
             Assert.Contains("<Submit> (disabled)", phone.Screen());
             phone.Do("pick pickerOption Present");
             Assert.Contains("[image picture]", phone.Do("tap \"Attach Image\""));
             Assert.Contains("!! Attendance marked successfully", phone.Do("tap Submit"));
-            Assert.StartsWith("=== Dashboard ===", phone.Do("ok"));
+            Assert.Contains("Attendance already marked (Present) for " + DateTime.Today.ToString("dd-MMM-yyyy"), phone.Do("ok"));
+            Assert.Contains("<Submit> (disabled)", phone.Screen());
+            phone.Do("pick pickerOption Absent");
+            Assert.Contains("<Submit> (disabled)", phone.Screen());
 
             var row = Assert.Single(Host.Rows("MfrPromoterAttendance", "(Promoter_Id eq 'P002')"));
             Assert.Equal("Present", (string)row["Attendance_Type"]);
             Assert.False(string.IsNullOrEmpty((string)row["Image"]));
             Assert.Equal(18.52, (double)row["Latitude"]);
-
-            var again = phone.Do("tap \"My Attendance\"");
-            Assert.Contains("Attendance already marked (Present)", again);
-            phone.Do("pick pickerOption Absent");
-            Assert.Contains("<Submit> (disabled)", phone.Screen());
         }
 
         [Fact]

@@ -21,21 +21,31 @@ namespace WelvaNia.Tests
         static WebApplication server;
         static readonly string folder = Path.Combine(Path.GetTempPath(), "welvania-tests-" + Environment.ProcessId);
 
-        public static Store Data => server.Services.GetRequiredService<Store>();
+        static WebApplication Server
+        {
+            get
+            {
+                if (server == null)
+                {
+                    server = Backend.Create("http://127.0.0.1:0");
+                    server.StartAsync().GetAwaiter().GetResult();
+                }
+                return server;
+            }
+        }
+
+        public static Store Data => Server.Services.GetRequiredService<Store>();
 
         /// <summary>A start of the app; unless keepData, logged out with an empty local store
         /// and the devices as they come.</summary>
         public static WelvaNia.Phone.Phone Start(bool keepData = false)
         {
-            if (server == null)
-            {
-                server = Backend.Create("http://127.0.0.1:0");
-                server.StartAsync().GetAwaiter().GetResult();
-            }
-            else if (!keepData)
+            if (!keepData && App.User_Model != null)
                 Run(() => App.manager.PurgeDataAsync());
             if (!keepData)
             {
+                App.settingModel = null;
+                App.ItemRateList = new List<Models.Mfr_Item_Rate>();
                 Directory.CreateDirectory(folder);
                 File.Delete(Path.Combine(folder, "settings.json"));
                 CrossConnectivity.Current.IsConnected = true;
@@ -43,7 +53,7 @@ namespace WelvaNia.Tests
                 CrossMedia.Current.IsCameraAvailable = true;
                 MobileBarcodeScanner.ShownCode = null;
             }
-            return new WelvaNia.Phone.Phone(server.Urls.First(), folder);
+            return new WelvaNia.Phone.Phone(Server.Urls.First(), folder);
         }
 
         public static WelvaNia.Phone.Phone LoggedIn(string id, string password)

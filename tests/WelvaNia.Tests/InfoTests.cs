@@ -35,7 +35,7 @@ namespace WelvaNia.Tests
             Assert.Contains("Product training at the branch office, 11 am.", screen);
             Assert.Contains("[image training.png]", screen);
             Host.Data.Insert("Notification_Msg", new JsonObject { ["id"] = "note-new", ["Title"] = "New price list", ["Description"] = "Prices change on Monday." });
-            Host.Data.Delete("Notification_Msg", "note-1");
+            Host.Data.Update("Notification_Msg", "note-1", new JsonObject { ["deleted"] = true }, "");
             try
             {
                 screen = phone.Do("refresh 1");
@@ -45,7 +45,7 @@ namespace WelvaNia.Tests
             }
             finally
             {
-                Host.Data.Delete("Notification_Msg", "note-new");
+                Host.Data.Update("Notification_Msg", "note-new", new JsonObject { ["deleted"] = true }, "");
                 Host.Data.Update("Notification_Msg", "note-1", new JsonObject { ["deleted"] = false }, "");
             }
         }

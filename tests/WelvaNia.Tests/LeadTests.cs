@@ -5,7 +5,7 @@ namespace WelvaNia.Tests
     public class LeadTests
     {
         [Fact]
-        public void ALeadForANewNumberCreatesTheConsumerAndTheLead()
+        public void ALeadForANewNumberCarriesItsOwnConsumerOnlineAndOffline()
         {
             var phone = Host.LoggedIn("P001", "pass123");
             phone.Do("tap \"Consumer Lead\"");
@@ -26,6 +26,19 @@ namespace WelvaNia.Tests
             var lead = Assert.Single(Host.Rows("MfrConsumerLead", "(MobileNo eq '9000000201')"));
             Assert.Equal((string)consumer["id"], (string)lead["Consumer_Id"]);
             Assert.Equal("wants a mixer", (string)lead["Remarks"]);
+
+            phone.Do("tap \"Consumer Lead\"");
+            phone.Do("net off");
+            phone.Do("type \"Mobile No\" 9000000202");
+            phone.Do("type \"First Name\" Om");
+            phone.Do("type \"Last Name\" Puri");
+            phone.Do("type PinCode 411002");
+            phone.Do("type Remarks offline");
+            Assert.Contains("!! Consumer lead data not saved, Please Try Again!", phone.Do("tap Submit"));
+            Assert.Empty(Host.Rows("MfrConsumerLead", "(MobileNo eq '9000000202')"));
+            var mine = Host.Run(() => App.manager.GetConsumerAsync(false)).Single(c => c.MobileNo == "9000000202");
+            var local = Host.Run(() => App.manager.GetConsumerLeadAsync(false));
+            Assert.Equal(mine.ConsumerId, local.Single(l => l.MobileNo == "9000000202").Consumer_Id);
         }
 
         [Fact]
@@ -39,23 +52,6 @@ namespace WelvaNia.Tests
             Assert.Contains("!! Data Saved Successfully", phone.Do("tap Submit"));
             var lead = Assert.Single(Host.Rows("MfrConsumerLead", "(Remarks eq 'second visit')"));
             Assert.Equal("cons-1", (string)lead["Consumer_Id"]);
-        }
-
-        [Fact]
-        public void WithoutNetworkTheLeadStaysOnThePhone()
-        {
-            var phone = Host.LoggedIn("P001", "pass123");
-            phone.Do("tap \"Consumer Lead\"");
-            phone.Do("net off");
-            phone.Do("type \"Mobile No\" 9000000202");
-            phone.Do("type \"First Name\" Om");
-            phone.Do("type \"Last Name\" Puri");
-            phone.Do("type PinCode 411002");
-            phone.Do("type Remarks offline");
-            Assert.Contains("!! Consumer lead data not saved, Please Try Again!", phone.Do("tap Submit"));
-            Assert.Empty(Host.Rows("MfrConsumerLead", "(MobileNo eq '9000000202')"));
-            var local = Host.Run(() => App.manager.GetConsumerLeadAsync(false));
-            Assert.Contains(local, l => l.MobileNo == "9000000202");
         }
     }
 }

@@ -92,7 +92,7 @@ namespace WelvaNia.Tests
             }
             finally
             {
-                Host.Data.Delete("AppDetail", "app-1-1-2");
+                Host.Data.Update("AppDetail", "app-1-1-2", new JsonObject { ["deleted"] = true }, "");
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Text.Json.Nodes;
 using Xunit;
 
 namespace WelvaNia.Tests
@@ -51,6 +52,8 @@ namespace WelvaNia.Tests
         [Fact]
         public void LogoutAsksThenPurgesTheDataAndForgetsThePromoter()
         {
+            foreach (var days in new[] { 3, 2 })
+                Host.Data.Insert("MfrPromoterAttendance", new JsonObject { ["Promoter_Id"] = "P001", ["Attendance_Date"] = DateTime.Today.AddDays(-days).ToString("s") });
             var phone = Host.LoggedIn("P001", "pass123");
             phone.Do("menu");
             Assert.Contains("!! Logout: All data will be deleted after Logout.", phone.Do("tap Logout"));
@@ -60,7 +63,12 @@ namespace WelvaNia.Tests
             Assert.StartsWith("=== Login ===", phone.Do("yes"));
             Assert.Empty(Helpers.Settings.GeneralSettings);
             Assert.Empty(Host.Run(() => App.manager.GetCatalogueCategoryAsync(false)));
-            Assert.StartsWith("=== Login ===", Host.Start(keepData: true).Screen());
+            var again = Host.Start(keepData: true);
+            Assert.StartsWith("=== Login ===", again.Screen());
+            again.Do("type UserId P001");
+            again.Do("type Password pass123");
+            Assert.StartsWith("=== Dashboard ===", again.Do("tap Login"));
+            Assert.Contains(App.AttendanceList, a => a.Attendance_Date == DateTime.Today.AddDays(-3));
         }
 
         [Fact]

@@ -17,6 +17,11 @@ namespace WelvaNia.Tests
         public void ASaleOfTwoCodesReachesTheServerWithItsConsumer()
         {
             var phone = Host.LoggedIn("P001", "pass123");
+            foreach (var item in new[] { "Profile", "Home" })
+            {
+                phone.Do("menu");
+                phone.Do("tap " + item);
+            }
             phone.Do("tap \"My Sale\"");
             phone.Do("type \"Mobile No\" 9000000101");
             phone.Do("type \"First Name\" Neha");
@@ -27,15 +32,17 @@ namespace WelvaNia.Tests
             Assert.Contains("3499", phone.Do("tap Scan"));
             phone.Do("type Rate 3400");
             phone.Do("tap Add");
+            phone.Do("type \"QR Code\" NOPE");
+            Assert.Contains("!! Invalid QR Code NOPE", phone.Do("tap \"Get Detail\""));
+            phone.Do("ok");
+            phone.Do("type Rate 100");
+            phone.Do("tap Add");
             Add(phone, "QR1003", "2700");
             var screen = phone.Screen();
             Assert.Contains("Mixer Grinder 750W (MX750) | 1 | 3400 | 3400", screen);
             Assert.Contains("Juicer Mixer 500W (JM500) | 1 | 2700 | 2700", screen);
             Add(phone, "QR1003", "2700");
             Assert.Contains("!! This Product is already added!", phone.Screen());
-            phone.Do("ok");
-            phone.Do("type \"QR Code\" NOPE");
-            Assert.Contains("!! Invalid QR Code NOPE", phone.Do("tap \"Get Detail\""));
             phone.Do("ok");
             Assert.Contains("!! Sales transaction is successfully completed", phone.Do("tap Submit"));
             Assert.StartsWith("=== Dashboard ===", phone.Do("ok"));

@@ -91,8 +91,8 @@ namespace Acr.UserDialogs
 
         public IDisposable Alert(AlertConfig config)
         {
-            var dialog = Show(config.Title, config.Message, config.OkText, null, _ => config.OnAction?.Invoke());
-            return new Closer(() => dialog.Answer(false));
+            Show(config.Title, config.Message, config.OkText, null, _ => config.OnAction?.Invoke());
+            return null;
         }
 
         public Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null)
@@ -104,8 +104,8 @@ namespace Acr.UserDialogs
 
         public IDisposable Confirm(ConfirmConfig config)
         {
-            var dialog = Show(config.Title, config.Message, config.OkText, config.CancelText, yes => config.OnAction?.Invoke(yes));
-            return new Closer(() => dialog.Answer(false));
+            Show(config.Title, config.Message, config.OkText, config.CancelText, yes => config.OnAction?.Invoke(yes));
+            return null;
         }
 
         public void ShowLoading(string title = null)
@@ -116,13 +116,6 @@ namespace Acr.UserDialogs
         public void HideLoading()
         {
             Loading = null;
-        }
-
-        class Closer : IDisposable
-        {
-            readonly Action close;
-            public Closer(Action close) { this.close = close; }
-            public void Dispose() { close(); }
         }
     }
 }

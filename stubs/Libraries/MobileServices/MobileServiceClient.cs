@@ -392,32 +392,15 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
             });
         }
 
-        /// <summary>The OData $filter of a LINQ predicate: fields of the item against values.</summary>
+        /// <summary>The OData $filter of a LINQ predicate: a field of the item equal to a text.</summary>
         static string Filter(Expression expression)
         {
-            var operators = new Dictionary<ExpressionType, string>
-            {
-                { ExpressionType.Equal, "eq" }, { ExpressionType.NotEqual, "ne" },
-                { ExpressionType.GreaterThan, "gt" }, { ExpressionType.GreaterThanOrEqual, "ge" },
-                { ExpressionType.LessThan, "lt" }, { ExpressionType.LessThanOrEqual, "le" },
-                { ExpressionType.AndAlso, "and" }, { ExpressionType.OrElse, "or" },
-            };
-            if (expression is BinaryExpression binary && operators.TryGetValue(binary.NodeType, out var op))
-                return "(" + Filter(binary.Left) + " " + op + " " + Filter(binary.Right) + ")";
-            if (expression is UnaryExpression unary && unary.NodeType == ExpressionType.Convert)
-                expression = unary.Operand;
+            if (expression.NodeType == ExpressionType.Equal && expression is BinaryExpression binary)
+                return "(" + Filter(binary.Left) + " eq " + Filter(binary.Right) + ")";
             if (expression is MemberExpression member && member.Expression is ParameterExpression)
                 return FieldName(member.Member);
-            var value = Expression.Lambda(expression).Compile().DynamicInvoke();
-            switch (value)
-            {
-                case null: return "null";
-                case string text: return "'" + text.Replace("'", "''") + "'";
-                case bool flag: return flag ? "true" : "false";
-                case DateTime date: return "datetimeoffset'" + new DateTimeOffset(date).UtcDateTime.ToString("o", CultureInfo.InvariantCulture) + "'";
-                case DateTimeOffset date: return "datetimeoffset'" + date.UtcDateTime.ToString("o", CultureInfo.InvariantCulture) + "'";
-                default: return Convert.ToString(value, CultureInfo.InvariantCulture);
-            }
+            var text = (string)Expression.Lambda(expression).Compile().DynamicInvoke();
+            return "'" + text.Replace("'", "''") + "'";
         }
     }
 }

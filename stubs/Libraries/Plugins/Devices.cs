@@ -95,8 +95,7 @@ namespace Plugin.Media.Abstractions
     public class MediaFile
     {
         readonly byte[] data;
-        public MediaFile(string path, byte[] data) { Path = path; this.data = data; }
-        public string Path { get; }
+        public MediaFile(byte[] data) { this.data = data; }
         public Stream GetStream() { return new MemoryStream(data, false); }
     }
 }
@@ -117,8 +116,7 @@ namespace Plugin.Media
         {
             if (!IsCameraAvailable)
                 throw new NotSupportedException("No camera available.");
-            var path = System.IO.Path.Combine(options.Directory ?? "", "photo.png");
-            return Task.FromResult(new MediaFile(path, Picture));
+            return Task.FromResult(new MediaFile(Picture));
         }
     }
 
