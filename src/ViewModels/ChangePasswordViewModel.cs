@@ -234,6 +234,7 @@ namespace WelvaNia.ViewModels
             }
             catch (Exception)
             {
+                UserDialogs.Instance.HideLoading();
                 return status;
             }
             UserDialogs.Instance.HideLoading();

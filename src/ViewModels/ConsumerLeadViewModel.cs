@@ -63,7 +63,9 @@ namespace WelvaNia.ViewModels
         public string MobileNo
         {
             get { return mobileNo; }
-            set { SetProperty(ref mobileNo, value); }
+            // A changed number drops the consumer that the last lookup found, so submit creates
+            // one for the new number.
+            set { if (SetProperty(ref mobileNo, value)) IsData = false; }
         }
 
         /// <summary>
@@ -347,11 +349,11 @@ namespace WelvaNia.ViewModels
                             if (response.statusCode == "OK")
                             {
                                 MfrConsumerDetail user = response.user_detail;
-                                // In this branch ConsumerId and IsData keep their previous values.
                                 if (user == null)
                                 {
                                     UserDialogs.Instance.Alert("User not Registered!");
-                                    FirstName = LastName = EmailID = PinCode = string.Empty;
+                                    FirstName = LastName = EmailID = PinCode = ConsumerId = string.Empty;
+                                    IsData = false;
                                     return;
                                 }
                                 Gender = user.Gender;

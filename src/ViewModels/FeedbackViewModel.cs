@@ -129,14 +129,15 @@ namespace WelvaNia.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    // No alert is shown on an exception. Only the crash-report attachment callback
-                    // is replaced, and the loading dialog is hidden below.
+                    // The crash-report attachment callback is replaced, the user is told, and the
+                    // loading dialog is hidden below.
                     Crashes.GetErrorAttachments = (report) =>
                     {
                         return new ErrorAttachmentLog[] {
                     ErrorAttachmentLog.AttachmentWithText ("Feedback - Submit Data", ex.Message)
                         };
                     };
+                    UserDialogs.Instance.Alert("Feedback Data not Saved, Please Try Again!");
                 }
                 finally
                 {

@@ -12,6 +12,7 @@ using Plugin.DeviceInfo;
 using Plugin.Geolocator;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -29,8 +30,8 @@ namespace WelvaNia.ViewModels
             try
             {
                 App.DB_AppDetail = (await manager.GetAppDetailAsync(true)).OrderBy((arg) => arg.BuildNumber).LastOrDefault();
-                double _currentVersion = Convert.ToDouble(App.DeviceDetail.AppVersion);
-                double _currentBuildNo = Convert.ToDouble(App.DeviceDetail.AppBuild);
+                double _currentVersion = Convert.ToDouble(App.DeviceDetail.AppVersion, CultureInfo.InvariantCulture);
+                double _currentBuildNo = Convert.ToDouble(App.DeviceDetail.AppBuild, CultureInfo.InvariantCulture);
                 if (_currentVersion != App.DB_AppDetail.VersionNumber || _currentBuildNo != App.DB_AppDetail.BuildNumber)
                 {
                     UserDialogs.Instance.Alert(new AlertConfig()

@@ -199,7 +199,10 @@ namespace WelvaNia.ViewModels
             }
             set
             {
-                SetProperty(ref mobileNo, value);
+                // A changed number drops the consumer that the last lookup found, so submit
+                // saves a new consumer instead of updating that one.
+                if (SetProperty(ref mobileNo, value))
+                    ConsumerId = null;
             }
         }
         string emailID;
@@ -471,7 +474,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "ExecuteAddQRCodeCommand" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
             }
         }
 
@@ -492,7 +495,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "GetProductCost" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
             }
         }
 
@@ -523,11 +526,12 @@ namespace WelvaNia.ViewModels
                 // formats never produce a result.
                 options.PossibleFormats = new List<ZXing.BarcodeFormat>() { ZXing.BarcodeFormat.DATA_MATRIX, };
                 var result = default(ZXing.Result);
-                // Refocuses every second while no result has arrived. Returning false stops the
-                // timer once Scan has returned a value.
+                var scanning = true;
+                // Refocuses every second while the scanner is open. Returning false stops the
+                // timer once Scan has returned, with or without a value.
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
-                    if (result == null)
+                    if (scanning)
                     {
                         scanner.AutoFocus();
                         return true;
@@ -535,6 +539,7 @@ namespace WelvaNia.ViewModels
                     return false;
                 });
                 result = await scanner.Scan(options);
+                scanning = false;
 
                 if (result != null)
                 {
@@ -566,7 +571,7 @@ namespace WelvaNia.ViewModels
             {
                 UserDialogs.Instance.HideLoading();
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "ExecuteScanQRCodeCommand" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
             }
             finally
             {
@@ -627,7 +632,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "SubmitProductDetail" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
             }
             return status;
         }
@@ -687,7 +692,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "CheckQRValidation" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
             }
             return result;
         }
@@ -911,7 +916,7 @@ namespace WelvaNia.ViewModels
                         catch (Exception ex)
                         {
                             Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "ExecuteSubmitCommand-RegisterSale" } };
-                            Crashes.TrackError(ex.InnerException, attributes);
+                            Crashes.TrackError(ex.InnerException ?? ex, attributes);
                             UserDialogs.Instance.Alert("Sales data not saved, Please Try Again!");
                         }
                         finally
@@ -973,7 +978,7 @@ namespace WelvaNia.ViewModels
                 catch (Exception ex)
                 {
                     Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "ExecuteSubmitCommand-NoSale" } };
-                    Crashes.TrackError(ex.InnerException, attributes);
+                    Crashes.TrackError(ex.InnerException ?? ex, attributes);
                 }
                 finally { UserDialogs.Instance.HideLoading(); }
             }
@@ -1069,7 +1074,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "ExecuteValidateMobileCommand" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
                 UserDialogs.Instance.Alert(ex.Message);
             }
             finally
@@ -1143,7 +1148,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "GetSaleList" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
                 UserDialogs.Instance.Alert(ex.Message);
             }
             finally
@@ -1189,7 +1194,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "CheckNoSaleData" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
                 return false;
             }
         }
@@ -1230,7 +1235,7 @@ namespace WelvaNia.ViewModels
             catch (Exception ex)
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string> { { "SaleViewModel", "CheckSaleData" } };
-                Crashes.TrackError(ex.InnerException, attributes);
+                Crashes.TrackError(ex.InnerException ?? ex, attributes);
                 return false;
             }
         }

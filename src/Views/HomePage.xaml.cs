@@ -2,6 +2,7 @@ using System;
 using WelvaNia.Custom;
 using WelvaNia.ViewModels;
 using WelvaNia.Models;
+using System.Globalization;
 using System.Linq;
 using Acr.UserDialogs;
 using Plugin.Geolocator;
@@ -152,11 +153,12 @@ namespace WelvaNia.Views
                     // Only the entry with the highest BuildNumber is kept; an empty list makes
                     // this null and the next member access throws into the catch.
                     App.DB_AppDetail = m_AppDeatail.OrderBy(x => x.BuildNumber).LastOrDefault();
-                    // Both installed values are parsed as double, so AppVersion and AppBuild must
-                    // be numeric strings; a value like "1.2.3" throws and the whole check is
-                    // silently skipped by the catch below.
-                    double m_versionCode = Convert.ToDouble(App.DeviceDetail.AppVersion);
-                    double m_BuildCode = Convert.ToDouble(App.DeviceDetail.AppBuild);
+                    // Both installed values are parsed as double, with '.' as the decimal point
+                    // in any language, so AppVersion and AppBuild must be numeric strings; a
+                    // value like "1.2.3" throws and the whole check is silently skipped by the
+                    // catch below.
+                    double m_versionCode = Convert.ToDouble(App.DeviceDetail.AppVersion, CultureInfo.InvariantCulture);
+                    double m_BuildCode = Convert.ToDouble(App.DeviceDetail.AppBuild, CultureInfo.InvariantCulture);
                     // Any difference in either direction triggers the prompt, so a build newer
                     // than the latest published one is also told to update.
                     if (m_versionCode != App.DB_AppDetail.VersionNumber || m_BuildCode != App.DB_AppDetail.BuildNumber)

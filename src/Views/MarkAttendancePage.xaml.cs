@@ -47,8 +47,15 @@ namespace WelvaNia.Views
         {
             UserDialogs.Instance.ShowLoading();
             // The view model is reloaded each time the date changes. The loading overlay stays up
-            // until that reload finishes.
-            await m_viewModel.Init();
+            // until that reload finishes or fails.
+            try
+            {
+                await m_viewModel.Init();
+            }
+            catch (Exception ex)
+            {
+                Crashes.TrackError(ex, new Dictionary<string, string> { { "MarkAttendancePage", "BtnFromDate_DateSelected" } });
+            }
             UserDialogs.Instance.HideLoading();
         }
 
@@ -129,6 +136,8 @@ namespace WelvaNia.Views
                 MemoryStream ms = new MemoryStream();
 
                 stream.CopyTo(ms);
+                stream.Dispose();
+                file.Dispose();
 
                 var imageData = ms.ToArray();
 
@@ -149,6 +158,7 @@ namespace WelvaNia.Views
                 {
                     return new[] { ErrorAttachmentLog.AttachmentWithText("User Attendance - Attach Image", ex.Message) };
                 };
+                UserDialogs.Instance.HideLoading();
             }
             finally
             {
@@ -192,9 +202,8 @@ namespace WelvaNia.Views
             }
             catch (Exception ex)
             {
-                // Only the inner exception is reported, so the top-level exception itself is not
-                // sent.
-                Crashes.TrackError(ex.InnerException, new Dictionary<string, string> { { "MarkAttendancePage", "BtnSubmit_Clicked" } });
+                // The inner exception is reported when there is one, else the exception itself.
+                Crashes.TrackError(ex.InnerException ?? ex, new Dictionary<string, string> { { "MarkAttendancePage", "BtnSubmit_Clicked" } });
                 await UserDialogs.Instance.AlertAsync("Unable to mark attendance. Please Try Again!", "Error", "OK");
             }
             finally

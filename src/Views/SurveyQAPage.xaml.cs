@@ -18,6 +18,7 @@ namespace WelvaNia.Views
         Survey_Question cur_que;
         List<Survey_Answer> temp_ans_list;
         string feedback_id = string.Empty;
+        System.DateTime survey_start_dt = System.DateTime.Now;
         Survey_Answer pre_ans;
 
         Survey_Hdr m_Survey_Hdr;
@@ -128,7 +129,7 @@ namespace WelvaNia.Views
                         feedback.Survey_Hdr_id = m_Survey_Hdr.Survey_Hdr_id;
                         feedback.Emp_cd = App.User_Model.V5ID;
                         feedback.Q_List = user_ans_list;
-                        feedback.Survey_start_dt = System.DateTime.Now;
+                        feedback.Survey_start_dt = survey_start_dt;
                         feedback.Last_upd_by = App.User_Model.V5ID;
                         feedback.Last_upd_dt = System.DateTime.Now;
                         feedback.IP = App.DeviceDetail.Id;

@@ -1,3 +1,4 @@
+using Plugin.Media;
 using Xunit;
 
 namespace WelvaNia.Tests
@@ -39,6 +40,19 @@ namespace WelvaNia.Tests
             phone.Do("pick pickerOption Present");
             phone.Do("camera off");
             Assert.Contains("!! No Camera: No camera avaialble.", phone.Do("tap \"Attach Image\""));
+            phone.Do("ok");
+            phone.Do("camera on");
+            // A photo that can't be read leaves no loading on the page.
+            var picture = CrossMedia.Current.Picture;
+            CrossMedia.Current.Picture = null;
+            try
+            {
+                Assert.DoesNotContain("(Loading...)", phone.Do("tap \"Attach Image\""));
+            }
+            finally
+            {
+                CrossMedia.Current.Picture = picture;
+            }
         }
     }
 }

@@ -52,6 +52,18 @@ namespace WelvaNia.Tests
             Assert.Contains("!! Data Saved Successfully", phone.Do("tap Submit"));
             var lead = Assert.Single(Host.Rows("MfrConsumerLead", "(Remarks eq 'second visit')"));
             Assert.Equal("cons-1", (string)lead["Consumer_Id"]);
+
+            // A number changed after the lookup gets a consumer of its own.
+            phone.Do("ok");
+            phone.Do("tap \"Consumer Lead\"");
+            phone.Do("type \"Mobile No\" 9876543210");
+            phone.Do("tap Validate");
+            phone.Do("type \"Mobile No\" 9000000203");
+            phone.Do("type Remarks \"new number\"");
+            Assert.Contains("!! Data Saved Successfully", phone.Do("tap Submit"));
+            var consumer = Assert.Single(Host.Rows("MfrConsumerDetail", "(MobileNo eq '9000000203')"));
+            lead = Assert.Single(Host.Rows("MfrConsumerLead", "(Remarks eq 'new number')"));
+            Assert.Equal((string)consumer["id"], (string)lead["Consumer_Id"]);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json.Nodes;
 using Xunit;
 
@@ -83,6 +84,18 @@ namespace WelvaNia.Tests
         [Fact]
         public void ANewerVersionOnTheServerIsOfferedAndOkOpensTheStore()
         {
+            // The same version on a phone whose language writes 1,0 is not offered an update.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.DoesNotContain("Latest version", Host.Start().Screen());
+                Assert.DoesNotContain("Latest version", Host.LoggedIn("P001", "pass123").Screen());
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Host.Data.Insert("AppDetail", new JsonObject { ["id"] = "app-1-1-2", ["VersionNumber"] = 1.1, ["BuildNumber"] = 2 });
             try
             {

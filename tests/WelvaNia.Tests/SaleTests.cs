@@ -70,6 +70,16 @@ namespace WelvaNia.Tests
             phone.Do("type \"Mobile No\" 9000000199");
             Assert.Contains("!! User not Registered!", phone.Do("tap Validate"));
             Assert.Contains("First Name: _", phone.Do("ok"));
+
+            // A sale for the new number leaves the consumer found before as it was.
+            phone.Do("type \"First Name\" Meena");
+            phone.Do("type \"Last Name\" Kale");
+            phone.Do("type \"Email ID\" meena@example.com");
+            phone.Do("type PinCode 411003");
+            Add(phone, "QR1002", "3300");
+            Assert.Contains("!! Sales transaction is successfully completed", phone.Do("tap Submit"));
+            Assert.Equal("9876543210", (string)Assert.Single(Host.Rows("MfrConsumerDetail", "(id eq 'cons-1')"))["MobileNo"]);
+            Assert.Single(Host.Rows("MfrConsumerDetail", "(MobileNo eq '9000000199')"));
         }
 
         [Fact]

@@ -92,11 +92,12 @@ namespace Plugin.Media.Abstractions
         public CameraDevice DefaultCamera { get; set; }
     }
 
-    public class MediaFile
+    public class MediaFile : IDisposable
     {
         readonly byte[] data;
         public MediaFile(byte[] data) { this.data = data; }
         public Stream GetStream() { return new MemoryStream(data, false); }
+        public void Dispose() { }
     }
 }
 
