@@ -171,10 +171,12 @@ namespace Microsoft.WindowsAzure.MobileServices.Sync
             return Task.CompletedTask;
         }
 
+        /// <summary>The work runs off the caller's thread, so the lock is freed even when that
+        /// thread's loop has stopped.</summary>
         internal async Task<T> LockedAsync<T>(Func<Task<T>> work)
         {
-            await gate.WaitAsync();
-            try { return await work(); }
+            await gate.WaitAsync().ConfigureAwait(false);
+            try { return await Task.Run(work).ConfigureAwait(false); }
             finally { gate.Release(); }
         }
 
