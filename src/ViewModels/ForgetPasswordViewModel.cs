@@ -116,7 +116,7 @@ namespace WelvaNia.ViewModels
                     return;
                 }
                 UserDialogs.Instance.ShowLoading();
-                Rest_Response responseModel = await WebService.GetData(@"" + @"api/User/GenerateOtp?id=" + UserId + "&ZUMO-API-VERSION=2.0.0");
+                Rest_Response responseModel = await WebService.GetData("api/User/GenerateOtp?id=" + UserId + "&ZUMO-API-VERSION=2.0.0");
                 if (responseModel != null)
                 {
                     if (responseModel.status_code == 200)
@@ -193,7 +193,7 @@ namespace WelvaNia.ViewModels
                 UserDialogs.Instance.ShowLoading();
                 
                     Rest_Response responseModel = await WebService.PostData(new MfrPromoterMaster() { Promoter_ID = UserId, Password = Password },
-                                                                                        @"" + @"api/User/UpdatePassword?ZUMO-API-VERSION=2.0.0");
+                                                                                        "api/User/UpdatePassword?ZUMO-API-VERSION=2.0.0");
                     
 
                     if (responseModel != null)

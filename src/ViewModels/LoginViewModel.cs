@@ -103,8 +103,8 @@ namespace WelvaNia.ViewModels
                 Device.BeginInvokeOnMainThread(() => { DependencyService.Get<ISettingsService>().OpenSettings(); });
                 return;
             }
-            var settingsize = await DependencyService.Get<ISettingsService>().OpenDateTimeSetting();
-            if (!settingsize)
+            var isAutomaticDateTime = await DependencyService.Get<ISettingsService>().OpenDateTimeSetting();
+            if (!isAutomaticDateTime)
             {
                 return;
             }
@@ -119,7 +119,7 @@ namespace WelvaNia.ViewModels
                 {
                     UserDialogs.Instance.ShowLoading();
                     Rest_Response responseModel = await WebService.PostData(new MfrPromoterMaster() { Promoter_ID = UserId, Password = Password },
-                                                                            @"" + @"api/User/UserLogin?ZUMO-API-VERSION=2.0.0");
+                                                                            "api/User/UserLogin?ZUMO-API-VERSION=2.0.0");
 
                     if (responseModel != null)
                     {
