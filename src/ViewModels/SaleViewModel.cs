@@ -525,7 +525,6 @@ namespace WelvaNia.ViewModels
                 // Only DATA_MATRIX symbols are decoded, whatever the on-screen text says. Other
                 // formats never produce a result.
                 options.PossibleFormats = new List<ZXing.BarcodeFormat>() { ZXing.BarcodeFormat.DATA_MATRIX, };
-                var result = default(ZXing.Result);
                 var scanning = true;
                 // Refocuses every second while the scanner is open. Returning false stops the
                 // timer once Scan has returned, with or without a value.
@@ -538,7 +537,7 @@ namespace WelvaNia.ViewModels
                     }
                     return false;
                 });
-                result = await scanner.Scan(options);
+                var result = await scanner.Scan(options);
                 scanning = false;
 
                 if (result != null)
@@ -546,11 +545,10 @@ namespace WelvaNia.ViewModels
                     UserDialogs.Instance.ShowLoading();
                     // Split always returns at least one element, so the first segment is always
                     // present. For "ABC123/5/X" the code used is "ABC123".
-                    string[] ar = result.ToString().Split('/');
-                    if (ar.Length > 0)
+                    string[] segments = result.ToString().Split('/');
+                    if (segments.Length > 0)
                     {
-                        var qrNo = ar[0];
-                        QRCodeNumber = qrNo;
+                        QRCodeNumber = segments[0];
                         await GetDataFromQR(QRCodeNumber);
                     }
                     UserDialogs.Instance.HideLoading();
