@@ -6,6 +6,7 @@ using WelvaNia.Control;
 using System;
 using WelvaNia.ViewModels;
 using WelvaNia.Custom;
+using WelvaNia.Models;
 using Microsoft.AppCenter.Analytics;
 
 namespace WelvaNia.Views
@@ -37,10 +38,10 @@ namespace WelvaNia.Views
                 Icon = "slideout.png"
             };
 
-            // Home is built up front under id 0, because the back handler switches to Pages[0]
-            // without checking for it.
-            Pages.Add(0, new MasterNavigationPage(new HomePage()));
-            Detail = Pages[0];
+            // Home is built up front, because the back handler switches to its page without
+            // checking for it.
+            Pages.Add((int)MenuType.Home, new MasterNavigationPage(new HomePage()));
+            Detail = Pages[(int)MenuType.Home];
             App.temp_masterPage = Detail as MasterNavigationPage;
             InvalidateMeasure();
           
@@ -70,42 +71,42 @@ namespace WelvaNia.Views
             {
                 switch (id)
                 {
-                    case 0: //HomeScreen
+                    case (int)MenuType.Home:
                         Pages.Add(id, new MasterNavigationPage(new HomePage()));
                         break;
-                    case 1: //Attendance
+                    case (int)MenuType.MyAttendance:
                         Pages.Add(id, new MasterNavigationPage(new MarkAttendancePage()));
                         break;
-                    case 2: //Sales
+                    case (int)MenuType.MySale:
                         Pages.Add(id, new MasterNavigationPage(new SalePage()));
                         break;
-                    case 3: //ConsumerLead
+                    case (int)MenuType.ConsumerLead:
                         Pages.Add(id, new MasterNavigationPage(new ConsumerLeadPage()));
                         break;
-                    case 4://catalog
+                    case (int)MenuType.ProductInfo:
                         Pages.Add(id, new MasterNavigationPage(new CatalogueListPage()));
                         break;
-                    case 5://Survey
+                    case (int)MenuType.Survey:
                         Pages.Add(id, new MasterNavigationPage(new SurveyPage()));
                         break;
-                    case 6://Rewards&recognition
+                    case (int)MenuType.RewardsRecognition:
                         Pages.Add(id, new MasterNavigationPage(new RewardsRecognitionPage()));
                         break;
-                    case 7: //Feedback
+                    case (int)MenuType.Feedback:
                         Pages.Add(id, new MasterNavigationPage(new FeedbackPage()));
                         break;
-                    case 8:
+                    case (int)MenuType.Reports:
                         Pages.Add(id, new MasterNavigationPage(new ReportsPage()));
                         break;
-                    case 9://My Profile
+                    case (int)MenuType.Profile:
                         Pages.Add(id, new MasterNavigationPage(new ProfilePage()));
 
                         break;
 
-                    case 10://NotificationsPage()
+                    case (int)MenuType.Notification:
                         Pages.Add(id, new MasterNavigationPage(new NotificationListView()));
                         break;
-                    case 11://Logout
+                    case (int)MenuType.Logout:
                         // Logout uses a plain NavigationPage, so the back handler finds no
                         // MasterNavigationPage there and leaves the press to the system.
                         Pages.Add(id, new NavigationPage(new LoginPage()));
@@ -159,7 +160,7 @@ namespace WelvaNia.Views
                 }
                 else
                 {
-                    Detail = Pages[0];
+                    Detail = Pages[(int)MenuType.Home];
                     App.temp_masterPage = Detail as MasterNavigationPage;
                     return true;
                 }
