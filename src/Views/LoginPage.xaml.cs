@@ -47,14 +47,14 @@ namespace WelvaNia.Views
 			config.UseYesNo();
 			config.SetTitle("Obritia Saarthi");
 			config.Message = "Are you sure you want to exit the application?";
-			config.OnAction = ConfirmLogout;
+			config.OnAction = ConfirmExit;
 			UserDialogs.Instance.Confirm(config);
 			// Returning true consumes the back press, so the page stays open while the dialog
-			// waits; the app closes only through ConfirmLogout.
+			// waits; the app closes only through ConfirmExit.
 			return true;
 		}
 
-		private void ConfirmLogout(Boolean IsConfirmed)
+		private void ConfirmExit(Boolean IsConfirmed)
 		{
 			if (IsConfirmed)
 				DependencyService.Get<ICloseApplication>().CloseApp();
