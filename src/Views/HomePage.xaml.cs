@@ -147,12 +147,12 @@ namespace WelvaNia.Views
             try
             {
                 
-                var m_AppDeatail = await m_viewModel.manager.GetAppDetailAsync(true);
-                if (m_AppDeatail != null)
+                var m_AppDetail = await m_viewModel.manager.GetAppDetailAsync(true);
+                if (m_AppDetail != null)
                 {
                     // Only the entry with the highest BuildNumber is kept; an empty list makes
                     // this null and the next member access throws into the catch.
-                    App.DB_AppDetail = m_AppDeatail.OrderBy(x => x.BuildNumber).LastOrDefault();
+                    App.DB_AppDetail = m_AppDetail.OrderBy(x => x.BuildNumber).LastOrDefault();
                     // Both installed values are parsed as double, with '.' as the decimal point
                     // in any language, so AppVersion and AppBuild must be numeric strings; a
                     // value like "1.2.3" throws and the whole check is silently skipped by the
