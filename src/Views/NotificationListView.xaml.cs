@@ -31,7 +31,7 @@ namespace WelvaNia.Views
                 m_viewModel.NotificationDescription = message.Description;
                 m_viewModel.NotificationImage = message.Image;
                 m_viewModel.IsGetData = true;
-                NotificationListView1.SelectedItem = null;
+                NotificationsListView.SelectedItem = null;
             }
         }
     }
